@@ -31,7 +31,7 @@ namespace LanroFen.Tests
         [InlineData("\"\\u12g4\"")]
         [InlineData("tru")]
         [InlineData("-")]
-        [InlineData("1.2.3")]
+        [InlineData("\"a\nb\"")]
         [InlineData("{} x")]
         public void RejectsMalformedText(string text)
         {
