@@ -23,6 +23,8 @@ namespace LanroFen
         private readonly LauncherConfig _cfg;
         private readonly List<ManifestEntry> _pending = new List<ManifestEntry>();
         private int _index;
+        private int _retries;
+        private const int MaxRetries = 3;
         private string _serverVersion = "";
 
         public event Action<UpdateProgress> Progress;
@@ -139,11 +141,17 @@ namespace LanroFen
             {
                 if (a.Error != null)
                 {
+                    if (++_retries > MaxRetries)
+                    {
+                        RaiseFinish(false, "Falha ao baixar " + entry.Path + ": " + a.Error.Message);
+                        return;
+                    }
                     Thread.Sleep(_cfg.RetryDelayMs);
-                    // tenta de novo o arquivo atual
+                    // tenta de novo o arquivo atual, até MaxRetries vezes
                     StartNextDownload();
                     return;
                 }
+                _retries = 0;
                 _index++;
                 StartNextDownload();
             };

@@ -92,6 +92,22 @@ namespace LanroFen.Tests
         }
 
         [Fact]
+        public void UpdateGivesUpOnFileMissingOnServer()
+        {
+            File.WriteAllText(Path.Combine(_data, "version.txt"), "7");
+            string gone = Path.Combine(_data, "client", "some.txt");
+            File.WriteAllText(gone, "listado no manifesto");
+            var um = new UpdateManager(_base, Config(true));
+            um.Progress += delegate(UpdateProgress p) { File.Delete(gone); };
+
+            var r = RunUpdate(um);
+
+            Assert.False(r.Item1);
+            Assert.Contains("some.txt", r.Item2);
+            Assert.Equal("0", UpdateManager.ReadLocalVersion(_base));
+        }
+
+        [Fact]
         public void UpdateFromUnreachableServerFinishesWithMessage()
         {
             var r = RunUpdate(new UpdateManager(_base, Config(false)));
