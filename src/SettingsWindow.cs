@@ -11,7 +11,7 @@ namespace LanroFen
     public sealed class SettingsWindow : Window
     {
         private readonly string _configPath;
-        private GameSettings _s;
+        private GameSettings _settings;
 
         private ComboBox _cbRes, _cbTexture, _cbDemo, _cbCursor, _cbEffect;
         private ComboBox _cbMode, _cbKey, _cbRotate;
@@ -21,7 +21,7 @@ namespace LanroFen
         public SettingsWindow(string configPath)
         {
             _configPath = configPath;
-            _s = GameSettings.Load(configPath);
+            _settings = GameSettings.Load(configPath);
 
             Title = "Configurações";
             Width = 680; Height = 480;
@@ -122,57 +122,57 @@ namespace LanroFen
 
             var graphics = new StackPanel();
             graphics.Children.Add(Label("Resolução"));
-            _cbRes = MakeCombo(GameSettings.ResDisplay, GameSettings.DisplayIndexForCfg(_s.Resolution));
+            _cbRes = MakeCombo(GameSettings.ResDisplay, GameSettings.DisplayIndexForCfg(_settings.Resolution));
             graphics.Children.Add(_cbRes);
 
             graphics.Children.Add(Label("Textura"));
-            _cbTexture = MakeCombo(new[] { "Comprimida", "Não comprimida" }, _s.Texture == 0 ? 0 : 1);
+            _cbTexture = MakeCombo(new[] { "Comprimida", "Não comprimida" }, _settings.Texture == 0 ? 0 : 1);
             graphics.Children.Add(_cbTexture);
 
             graphics.Children.Add(Label("Demo"));
-            _cbDemo = MakeCombo(new[] { "Off", "On" }, _s.Demo == 1 ? 1 : 0);
+            _cbDemo = MakeCombo(new[] { "Off", "On" }, _settings.Demo == 1 ? 1 : 0);
             graphics.Children.Add(_cbDemo);
 
             graphics.Children.Add(Label("Cursor"));
-            _cbCursor = MakeCombo(new[] { "Imagem", "Sistema" }, _s.Cursor == 1 ? 0 : 1);
+            _cbCursor = MakeCombo(new[] { "Imagem", "Sistema" }, _settings.Cursor == 1 ? 0 : 1);
             graphics.Children.Add(_cbCursor);
 
             graphics.Children.Add(Label("Efeito"));
-            _cbEffect = MakeCombo(new[] { "Mín", "Máx" }, _s.Effect < 2 ? 0 : 1);
+            _cbEffect = MakeCombo(new[] { "Mín", "Máx" }, _settings.Effect < 2 ? 0 : 1);
             graphics.Children.Add(_cbEffect);
 
             graphics.Children.Add(Label("Brilho"));
-            _lblBright = new TextBlock { Text = _s.Bright.ToString(), Foreground = Theme.TextPrimary };
-            _slBright = MakeSlider(0, 100, _s.Bright, _lblBright);
+            _lblBright = new TextBlock { Text = _settings.Bright.ToString(), Foreground = Theme.TextPrimary };
+            _slBright = MakeSlider(0, 100, _settings.Bright, _lblBright);
             graphics.Children.Add(_slBright);
             graphics.Children.Add(_lblBright);
             grid.Children.Add(GroupBox("Gráfico", graphics));
 
             var sound = new StackPanel();
             sound.Children.Add(Label("Volume - Sons"));
-            _lblSound = new TextBlock { Text = _s.SoundVol.ToString(), Foreground = Theme.TextPrimary };
-            _slSound = MakeSlider(0, 100, _s.SoundVol, _lblSound);
+            _lblSound = new TextBlock { Text = _settings.SoundVol.ToString(), Foreground = Theme.TextPrimary };
+            _slSound = MakeSlider(0, 100, _settings.SoundVol, _lblSound);
             sound.Children.Add(_slSound);
             sound.Children.Add(_lblSound);
 
             sound.Children.Add(Label("Volume - Música"));
-            _lblMusic = new TextBlock { Text = _s.MusicVol.ToString(), Foreground = Theme.TextPrimary };
-            _slMusic = MakeSlider(0, 100, _s.MusicVol, _lblMusic);
+            _lblMusic = new TextBlock { Text = _settings.MusicVol.ToString(), Foreground = Theme.TextPrimary };
+            _slMusic = MakeSlider(0, 100, _settings.MusicVol, _lblMusic);
             sound.Children.Add(_slMusic);
             sound.Children.Add(_lblMusic);
             grid.Children.Add(GroupBox("Som", sound));
 
             var ui = new StackPanel();
             ui.Children.Add(Label("Modo"));
-            _cbMode = MakeCombo(new[] { "Janela", "Tela cheia" }, _s.Mode != 0 ? 0 : 1);
+            _cbMode = MakeCombo(new[] { "Janela", "Tela cheia" }, _settings.Mode != 0 ? 0 : 1);
             ui.Children.Add(_cbMode);
 
             ui.Children.Add(Label("Tipo de Tecla"));
-            _cbKey = MakeCombo(new[] { "Ação", "Chat" }, _s.KeyType == 1 ? 1 : 0);
+            _cbKey = MakeCombo(new[] { "Ação", "Chat" }, _settings.KeyType == 1 ? 1 : 0);
             ui.Children.Add(_cbKey);
 
             ui.Children.Add(Label("Rotação da Câmera"));
-            _cbRotate = MakeCombo(new[] { "Normal", "Invertida" }, _s.Rotate == 1 ? 1 : 0);
+            _cbRotate = MakeCombo(new[] { "Normal", "Invertida" }, _settings.Rotate == 1 ? 1 : 0);
             ui.Children.Add(_cbRotate);
             grid.Children.Add(GroupBox("Interface", ui));
 
@@ -200,20 +200,20 @@ namespace LanroFen
 
         private void Save()
         {
-            _s.Resolution = GameSettings.ResToCfg[Clamp(_cbRes.SelectedIndex, 0, GameSettings.ResToCfg.Length - 1)];
-            _s.Texture = _cbTexture.SelectedIndex == 0 ? 0 : 1;
-            _s.Demo = _cbDemo.SelectedIndex == 1 ? 1 : 0;
-            _s.Cursor = _cbCursor.SelectedIndex == 0 ? 1 : 2;
-            _s.Effect = _cbEffect.SelectedIndex == 1 ? 2 : 0;
-            _s.Bright = (int)_slBright.Value;
-            _s.SoundVol = (int)_slSound.Value;
-            _s.MusicVol = (int)_slMusic.Value;
-            _s.Mode = _cbMode.SelectedIndex == 1 ? 0 : 1;
-            _s.KeyType = _cbKey.SelectedIndex == 1 ? 1 : 0;
-            _s.Rotate = _cbRotate.SelectedIndex == 1 ? 1 : 0;
+            _settings.Resolution = GameSettings.ResToCfg[Clamp(_cbRes.SelectedIndex, 0, GameSettings.ResToCfg.Length - 1)];
+            _settings.Texture = _cbTexture.SelectedIndex == 0 ? 0 : 1;
+            _settings.Demo = _cbDemo.SelectedIndex == 1 ? 1 : 0;
+            _settings.Cursor = _cbCursor.SelectedIndex == 0 ? 1 : 2;
+            _settings.Effect = _cbEffect.SelectedIndex == 1 ? 2 : 0;
+            _settings.Bright = (int)_slBright.Value;
+            _settings.SoundVol = (int)_slSound.Value;
+            _settings.MusicVol = (int)_slMusic.Value;
+            _settings.Mode = _cbMode.SelectedIndex == 1 ? 0 : 1;
+            _settings.KeyType = _cbKey.SelectedIndex == 1 ? 1 : 0;
+            _settings.Rotate = _cbRotate.SelectedIndex == 1 ? 1 : 0;
             try
             {
-                _s.Save(_configPath);
+                _settings.Save(_configPath);
                 DialogResult = true;
             }
             catch { }
